@@ -37,6 +37,7 @@ namespace PelroVio.Twitter.SearchAPI
 
             XmlReader xmlReader = XmlReader.Create(searchUrl);
             SyndicationFeed feed = SyndicationFeed.Load(xmlReader);
+            xmlReader.Close();
 
             foreach (SyndicationItem item in feed.Items)
             {
