@@ -39,6 +39,19 @@ namespace HashWall.Tests
         }
 
         [Fact]
+        public void SearchTermIsSentEncodedAndNarrowsTheResults()
+        {
+            string wanted = standIn.Post("ann", "#news #big day");
+            standIn.Post("ben", "#news big day");
+            standIn.Post("cat", "#news #big");
+            TwitterSearchQuery query = new TwitterSearchQuery { Hashtag = "#news", SearchTerm = "#big day" };
+
+            Assert.Contains("q=%23big+day&tag=news&", query.GenerateSearchRequestUrl("atom", null));
+            Assert.Equal(new[] { wanted }, new SearchContext(query).FetchNewResults().Select(r => r.Id));
+            Assert.Contains("tag=my+tag&", new TwitterSearchQuery { Hashtag = "#my tag" }.GenerateSearchRequestUrl("atom", null));
+        }
+
+        [Fact]
         public void ImageIsDownloadedOnceAndCached()
         {
             TwitterSearchResult result = new TwitterSearchResult { ImageUrl = "http://images.example/images/ann.png" };

@@ -42,7 +42,7 @@ namespace PelroVio.Twitter.SearchAPI
             searchTerm = Encode(searchTerm);
             hashtag = Encode(hashtag);
             sinceId = Encode(sinceId);
-            return string.Format("http://search.twitter.com/search.{0}?lang=en&g={1}&tag={2}&since_id={3}", format, searchTerm, hashtag, sinceId);
+            return string.Format("http://search.twitter.com/search.{0}?lang=en&q={1}&tag={2}&since_id={3}", format, searchTerm, hashtag, sinceId);
         }
 
         private string Encode(string input)
