@@ -96,6 +96,43 @@ namespace HashWall.Tests
         }
 
         [Fact]
+        public void RestartRunsOneLoop()
+        {
+            int simulated = 0;
+            MessagingManager.WallMessageDelegate onAdded = m =>
+            {
+                Guid guid;
+                if (Guid.TryParse(m.MessageId, out guid))
+                {
+                    Interlocked.Increment(ref simulated);
+                }
+            };
+
+            HashWallContext.Current.Messaging.Simulator.StartSimulation();
+            HashWallContext context = StartWall(onAdded);
+            try
+            {
+                // Past the first, slow pass, so the old loop is asleep when it is restarted.
+                Assert.True(StandIn.WaitFor(() => simulated >= 2, 10000));
+                context.BackgroundOperations.Stop();
+                context.BackgroundOperations.Start();
+
+                int before = simulated;
+                Thread.Sleep(10 * SleepInterval);
+                // One loop sleeps between passes, so it makes at most 11 messages in 10 intervals.
+                Assert.InRange(simulated - before, 1, 11);
+            }
+            finally
+            {
+                StopWall(context, onAdded);
+            }
+
+            int stopped = simulated;
+            Thread.Sleep(3 * SleepInterval);
+            Assert.Equal(stopped, simulated);
+        }
+
+        [Fact]
         public void AppWSRegistersSynchronouslyAndAsynchronously()
         {
             AppWS service = new AppWS();

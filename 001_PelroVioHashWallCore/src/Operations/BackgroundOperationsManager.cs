@@ -78,7 +78,7 @@ namespace PelroVio.HashWall.Core.Operations
             // never share the queue.
             if(bgThread != null)
             {
-                if(bgThread.ThreadState == ThreadState.Running)
+                if(bgThread.IsAlive)
                 {
                     bgThread.Abort();
                 }
