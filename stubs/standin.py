@@ -43,6 +43,15 @@ def placeholder_png(size):
 PNG = placeholder_png(IMAGE_SIZE)
 
 
+def fields(query):
+    """The first value of each field of a query string or form body."""
+    return {k: v[0] for k, v in parse_qs(query, keep_blank_values=True).items()}
+
+
+def stamp(time):
+    return time.strftime("%Y-%m-%dT%H:%M:%SZ")
+
+
 def words(text):
     return re.findall(r"#?\w+", text.lower())
 
@@ -58,12 +67,12 @@ def matches(post, q, tag, since_id):
 
 def entry(post, own):
     """One Atom entry: id, times, text, author (uri ending in /user) and image link."""
-    stamp = post["time"].strftime("%Y-%m-%dT%H:%M:%SZ")
+    published = stamp(post["time"])
     user = quote(post["user"])
     return ("<entry><id>tag:search,2008:%d</id><published>%s</published><updated>%s</updated>"
             "<title>%s</title><link rel=\"image\" href=\"%s/images/%s.png\"/>"
             "<author><name>%s</name><uri>%s/%s</uri></author></entry>"
-            % (post["id"], stamp, stamp, escape(post["text"]), own, user, escape(post["user"]), own, user))
+            % (post["id"], published, published, escape(post["text"]), own, user, escape(post["user"]), own, user))
 
 
 class Handler(BaseHTTPRequestHandler):
@@ -86,7 +95,7 @@ class Handler(BaseHTTPRequestHandler):
 
     def route(self):
         url = urlsplit(self.path)
-        return url.path, {k: v[0] for k, v in parse_qs(url.query, keep_blank_values=True).items()}
+        return url.path, fields(url.query)
 
     def do_GET(self):
         path, params = self.route()
@@ -106,7 +115,7 @@ class Handler(BaseHTTPRequestHandler):
         path, _ = self.route()
         body = self.read_body()
         if path == "/post":
-            form = {k: v[0] for k, v in parse_qs(body.decode("utf-8")).items()}
+            form = fields(body.decode("utf-8"))
             with lock:
                 post = {"id": len(posts) + 1, "user": form.get("user", ""), "text": form.get("text", ""),
                         "time": datetime.now(timezone.utc)}
@@ -125,7 +134,7 @@ class Handler(BaseHTTPRequestHandler):
         own = "http://%s:%d" % self.server.server_address
         with lock:
             found = [p for p in reversed(posts) if matches(p, q, tag, since_id)]
-        now = datetime.now(timezone.utc).strftime("%Y-%m-%dT%H:%M:%SZ")
+        now = stamp(datetime.now(timezone.utc))
         entries = "".join(entry(p, own) for p in found)
         feed = ("<?xml version=\"1.0\" encoding=\"utf-8\"?><feed xmlns=\"%s\"><id>tag:search,2008:search</id>"
                 "<title>search</title><updated>%s</updated>%s</feed>" % (ATOM, now, entries))
