@@ -35,9 +35,11 @@ namespace PelroVio.Twitter.SearchAPI
             TwitterSearchResult lastResult = this.GetLastResult();
             string searchUrl = Query.GenerateSearchRequestUrl("atom", lastResult);
 
-            XmlReader xmlReader = XmlReader.Create(searchUrl);
-            SyndicationFeed feed = SyndicationFeed.Load(xmlReader);
-            xmlReader.Close();
+            SyndicationFeed feed;
+            using (XmlReader xmlReader = XmlReader.Create(searchUrl))
+            {
+                feed = SyndicationFeed.Load(xmlReader);
+            }
 
             foreach (SyndicationItem item in feed.Items)
             {

@@ -69,12 +69,15 @@ namespace PelroVio.Twitter.SearchAPI
         {
             if (this.cachedImg == null)
             {
-                System.Net.WebClient client = new System.Net.WebClient();
-                byte[] data = client.DownloadData(this.ImageUrl);
+                byte[] data;
+                using (System.Net.WebClient client = new System.Net.WebClient())
+                {
+                    data = client.DownloadData(this.ImageUrl);
+                }
 
+                // The stream stays open, as the image reads from it for as long as it lives.
                 System.IO.MemoryStream ms = new System.IO.MemoryStream(data);
                 this.cachedImg = System.Drawing.Image.FromStream(ms);
-                ms.Close();
             }
 
             return this.cachedImg;

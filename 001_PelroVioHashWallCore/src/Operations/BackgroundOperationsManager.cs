@@ -58,7 +58,7 @@ namespace PelroVio.HashWall.Core.Operations
         /// Stop only clears this flag, so the loop ends after the current pass and its sleep
         /// finish.
         /// </summary>
-        private bool bActive = false;
+        private volatile bool bActive = false;
 
         public bool Active
         {
@@ -91,6 +91,8 @@ namespace PelroVio.HashWall.Core.Operations
             bgThread.Name = "BackgroundOperationsThread";
             bgThread.Priority = ThreadPriority.Lowest;
 
+            // Set before the thread starts, so a Stop right after Start still ends the loop.
+            bActive = true;
             bgThread.Start();
         }
 
@@ -101,9 +103,6 @@ namespace PelroVio.HashWall.Core.Operations
 
         private void BackgroundThread()
         {
-            // Set inside the thread, so Active reads false for a moment right after Start returns.
-            bActive = true;
-
             while (bActive)
             {
                 context.Messaging.Simulator.DoSimulationIfNecessary();
