@@ -11,7 +11,7 @@ namespace PelroVio.HashWall.Core.Stream
     /// </summary>
     public class WallStream
     {
-        private SearchContext sC = null;
+        private SearchContext searchContext = null;
 
         /// <summary>
         /// Constructor to initialize a default streams instance
@@ -24,7 +24,7 @@ namespace PelroVio.HashWall.Core.Stream
 
             TwitterSearchQuery searchQuery = new TwitterSearchQuery();
             searchQuery.Hashtag = hashTagTerm;
-            sC = new SearchContext(searchQuery);
+            searchContext = new SearchContext(searchQuery);
         }
 
         private string hashTag = string.Empty;
@@ -50,7 +50,7 @@ namespace PelroVio.HashWall.Core.Stream
         {
             List<WallMessage> msgs = new List<WallMessage>();
 
-            var results = this.sC.FetchNewResults();
+            var results = this.searchContext.FetchNewResults();
 
             foreach(TwitterSearchResult result in results)
             {
