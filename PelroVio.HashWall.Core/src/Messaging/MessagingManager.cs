@@ -159,12 +159,10 @@ namespace PelroVio.HashWall.Core.Simulation
             // Seeded with the current second, so calls within the same second pick the same name,
             // text and image.
             var r = new Random(DateTime.Now.Second);
-            string dName = firstNames[r.Next(firstNames.Length)];
-            string txt = messageTexts[r.Next(messageTexts.Length)];
             var msg = new WallMessage();
 
-            msg.UserDisplayName = dName;
-            msg.Text = txt;
+            msg.UserDisplayName = firstNames[r.Next(firstNames.Length)];
+            msg.Text = messageTexts[r.Next(messageTexts.Length)];
             msg.MessageDateTime = DateTime.Now;
             msg.MessageId = Guid.NewGuid().ToString();
 
