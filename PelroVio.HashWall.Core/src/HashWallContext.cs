@@ -27,7 +27,7 @@ namespace PelroVio.HashWall.Core
             }
         }
 
-        /* Contructors */
+        /* Constructors */
 
         private HashWallContext()
         {

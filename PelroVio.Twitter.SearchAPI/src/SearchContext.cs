@@ -53,7 +53,7 @@ namespace PelroVio.Twitter.SearchAPI
                 // gives "123".
                 r.Id = item.Id.Substring(item.Id.LastIndexOf(":") + 1);
                 r.ImageUrl = GetImageUrlFromResult(item);
-                r.PublishDate = DateTime.Parse(item.PublishDate.ToString()); ;
+                r.PublishDate = DateTime.Parse(item.PublishDate.ToString());
 
                 newResults.Add(r);
             }

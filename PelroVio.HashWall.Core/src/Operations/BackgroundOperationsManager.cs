@@ -126,7 +126,7 @@ namespace PelroVio.HashWall.Core.Operations
             bActive = false;
         }
 
-        /* AddMsgs() - Adds queued messages from background refresh to wall */
+        /* AddQueuedMessages() - Adds queued messages from background refresh to wall */
 
         private void AddQueuedMessages()
         {
